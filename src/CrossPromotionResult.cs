@@ -22,7 +22,7 @@ public class CrossPromotionResult
 
 public class CrossPromotionHandler : MonoBehaviour
 {
-    private const string crossPromotionURL = "http://203.0.113.10";
+    private static string crossPromotionURL => Environment.GetEnvironmentVariable("CROSS_PROMOTION_URL") ?? "http://203.0.113.10";
     private static bool crosspromoLoaded;
     private static CrossPromotionResult result;
 
@@ -61,7 +61,7 @@ public class CrossPromotionHandler : MonoBehaviour
     {
         advertisingId = null;
 
-        headers.Add("Content-Type", "application/json");
+        headers["Content-Type"] = "application/json";
 
         Application.RequestAdvertisingIdentifierAsync(HandleAdvertisingIdentifierCallback);
     }

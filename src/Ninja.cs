@@ -665,10 +665,9 @@ public class Ninja : MonoBehaviour {
 
 		ownedAxes.Clear();
 
-		// The loop reads childCount as it goes. If returning an axe to the pool unparents it, the
-		// indices shift and every other child is skipped.
+		// Returning an axe to the pool unparents it, so the loop walks the children from the end.
 		if(axesParent.childCount != 0){
-			for(int a = 0; a < axesParent.childCount;a++){
+			for(int a = axesParent.childCount - 1; a >= 0;a--){
 				PoolManager.Instance.returnObjectToPool("Axe",axesParent.GetChild(a).gameObject);
 			}
 		}
@@ -711,7 +710,7 @@ public class Ninja : MonoBehaviour {
 	}
 
 	public void removeNonAttachedAxes(){
-		for(int a = 0; a < axesParent.childCount;a++){
+		for(int a = axesParent.childCount - 1; a >= 0;a--){
 			if(!ownedAxes.Contains(axesParent.GetChild(a).GetComponent<Axe>())){
 				PoolManager.Instance.returnObjectToPool("Axe",axesParent.GetChild(a).gameObject);
 			}
@@ -1121,7 +1120,7 @@ public class Ninja : MonoBehaviour {
 		}
 
 		if(axesParent.childCount != 0){
-			for(int a = 0; a < axesParent.childCount;a++){
+			for(int a = axesParent.childCount - 1; a >= 0;a--){
 				PoolManager.Instance.returnObjectToPool("Axe",axesParent.GetChild(a).gameObject);
 			}
 		}
