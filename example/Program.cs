@@ -17,7 +17,8 @@ CrossPromotionHandler.OnCrossPromotionSuccess += app =>
 Scene scene = Scene.Load();
 GameManager game = scene.gameManager;
 game.Play();
-var seen = game.ninjas.ToDictionary(n => n, n => (active: n.activeSelf, dead: false, level: n.GetComponent<Ninja>().level));
+var seen = game.ninjas.ToDictionary(n => n, n => (active: n.activeSelf, dead: false, level: n.GetComponent<Ninja>().level, axes: n.GetComponent<Ninja>().ownedAxes.Count));
+int pickedUp = 0, thrown = 0;
 
 float heading = 0;
 int frames = (int)(seconds * 60);
@@ -39,13 +40,19 @@ for (int frame = 1; frame <= frames && scene.player.gameObject.activeSelf; frame
         if (ninja.isDead && !was.dead) Console.WriteLine($"[{Time.time,5:F1}s] {ninja.name} was killed at level {ninja.level}");
         else if (n.activeSelf && !was.active) Console.WriteLine($"[{Time.time,5:F1}s] {ninja.name} came back");
         else if (n.activeSelf && ninja.level > was.level) Console.WriteLine($"[{Time.time,5:F1}s] {ninja.name} reached level {ninja.level}");
-        seen[n] = (n.activeSelf, ninja.isDead, ninja.level);
+        else if (n.activeSelf && was.active && !ninja.isDead)
+        {
+            pickedUp += Math.Max(0, ninja.ownedAxes.Count - was.axes);
+            thrown += Math.Max(0, was.axes - ninja.ownedAxes.Count);
+        }
+        seen[n] = (n.activeSelf, ninja.isDead, ninja.level, ninja.ownedAxes.Count);
     }
     if (frame % 300 == 0)
     {
         int alive = game.ninjas.Count(n => n != game.player && n.activeSelf && !n.GetComponent<Ninja>().isDead);
         int onGround = Enumerable.Range(0, game.idleAxesParent.childCount).Count(i => game.idleAxesParent.GetChild(i).GetComponent<Axe>().isIdle);
-        Console.WriteLine($"[{Time.time,5:F1}s] player level {scene.player.level}, score {game.playerScore}, kills {game.playerKillCount}, axes {scene.player.ownedAxes.Count}; AIs alive {alive}; axes on the ground {onGround}");
+        Console.WriteLine($"[{Time.time,5:F1}s] player level {scene.player.level}, score {game.playerScore}, kills {game.playerKillCount}, axes {scene.player.ownedAxes.Count}; AIs alive {alive}; axes thrown {thrown}, picked up {pickedUp}, on the ground {onGround}");
+        pickedUp = thrown = 0;
     }
 }
 

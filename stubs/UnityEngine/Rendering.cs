@@ -67,14 +67,8 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int width { get; private set; } = 960;
-        public static int height { get; private set; } = 540;
-
-        public static void SetResolution(int width, int height, bool fullscreen)
-        {
-            Screen.width = width;
-            Screen.height = height;
-        }
+        public static int width { get; } = 960;
+        public static int height { get; } = 540;
     }
 
     public class Texture : Object

@@ -11,6 +11,16 @@ public class AdTests : SceneTest
 
     private static int Sent(string designEvent) => GameAnalytics.DesignEvents.Count(e => e == designEvent);
 
+    private AdManager.RewardedVideoResult ShowRewarded()
+    {
+        AdManager.RewardedVideoResult result = AdManager.RewardedVideoResult.NONE;
+        AdManager.RewardedAdResultAction onResult = (placement, status, r) => result = r;
+        AdManager.OnRewardedAdResult += onResult;
+        ads.ShowRewardedAd();
+        AdManager.OnRewardedAdResult -= onResult;
+        return result;
+    }
+
     [Fact]
     public void An_interstitial_is_loaded_shown_when_allowed_and_loaded_again_and_a_rewarded_video_pays_out()
     {
@@ -30,12 +40,7 @@ public class AdTests : SceneTest
         game.Play();
         Run(1.1f);
         Assert.True(ads.CanShowRewardedAd());
-        AdManager.RewardedVideoResult result = AdManager.RewardedVideoResult.NONE;
-        AdManager.RewardedAdResultAction onResult = (placement, status, r) => result = r;
-        AdManager.OnRewardedAdResult += onResult;
-        ads.ShowRewardedAd();
-        AdManager.OnRewardedAdResult -= onResult;
-        Assert.Equal(AdManager.RewardedVideoResult.CLOSE_FINISHED, result);
+        Assert.Equal(AdManager.RewardedVideoResult.CLOSE_FINISHED, ShowRewarded());
         Assert.Equal(1, Sent("AD_REW_SHOW_CLOSE_FINISHED"));
     }
 
@@ -103,12 +108,7 @@ public class AdTests : SceneTest
         Assert.True(ads.CanShowRewardedAd());
 
         AMRSDK.SkipRewardedVideo = true;
-        AdManager.RewardedVideoResult result = AdManager.RewardedVideoResult.NONE;
-        AdManager.RewardedAdResultAction onResult = (placement, status, r) => result = r;
-        AdManager.OnRewardedAdResult += onResult;
-        ads.ShowRewardedAd();
-        AdManager.OnRewardedAdResult -= onResult;
-        Assert.Equal(AdManager.RewardedVideoResult.CLOSE_ABORTED, result);
+        Assert.Equal(AdManager.RewardedVideoResult.CLOSE_ABORTED, ShowRewarded());
     }
 
     [Fact]

@@ -9,6 +9,18 @@ public class ServiceTests : SceneTest
     private static void Same(Color expected, Color actual) =>
         Assert.True(Mathf.Abs(expected.r - actual.r) + Mathf.Abs(expected.g - actual.g) + Mathf.Abs(expected.b - actual.b) + Mathf.Abs(expected.a - actual.a) < 1E-4f, expected + " != " + actual);
 
+    /// <summary>Loads the scene and returns the app that the launch's session brought, if any.</summary>
+    private CrossPromotionResult Launch()
+    {
+        CrossPromotionResult app = null;
+        CrossPromotionHandler.CrossPromotionEvent onApp = result => app = result;
+        CrossPromotionHandler.OnCrossPromotionSuccess += onApp;
+        Load(1);
+        Run(0.1f);
+        CrossPromotionHandler.OnCrossPromotionSuccess -= onApp;
+        return app;
+    }
+
     [Fact]
     public void A_screenshot_copies_the_screen_and_the_logo_one_has_the_logo_scaled_to_the_screen_at_the_padding()
     {
@@ -51,12 +63,7 @@ public class ServiceTests : SceneTest
     [Fact]
     public void A_new_session_brings_another_app_to_promote_with_its_image()
     {
-        CrossPromotionResult app = null;
-        CrossPromotionHandler.CrossPromotionEvent onApp = result => app = result;
-        CrossPromotionHandler.OnCrossPromotionSuccess += onApp;
-        Load(1);
-        Run(0.1f);
-        CrossPromotionHandler.OnCrossPromotionSuccess -= onApp;
+        CrossPromotionResult app = Launch();
         Assert.NotNull(app);
         Assert.NotEqual(Application.bundleIdentifier, app.appBundleId);
         Assert.Equal(8, app.texture.width);
@@ -84,13 +91,7 @@ public class ServiceTests : SceneTest
     public void A_server_error_brings_nothing()
     {
         Environment.SetEnvironmentVariable("CROSS_PROMOTION_URL", server.Url + "/missing");
-        bool fired = false;
-        CrossPromotionHandler.CrossPromotionEvent onApp = result => fired = true;
-        CrossPromotionHandler.OnCrossPromotionSuccess += onApp;
-        Load(1);
-        Run(0.1f);
-        CrossPromotionHandler.OnCrossPromotionSuccess -= onApp;
-        Assert.False(fired);
+        Assert.Null(Launch());
         Assert.False(CrossPromotionHandler.CrosspromoLoaded);
     }
 
