@@ -89,16 +89,24 @@ namespace UnityEngine
     /// <summary>Pixels in rows from the bottom up, as in Unity.</summary>
     public class Texture2D : Texture
     {
+        private readonly TextureFormat format = TextureFormat.RGBA32;
+
         public Texture2D(int width, int height) => Allocate(width, height);
 
-        public Texture2D(int width, int height, TextureFormat format, bool mipChain) => Allocate(width, height);
+        public Texture2D(int width, int height, TextureFormat format, bool mipChain)
+        {
+            this.format = format;
+            Allocate(width, height);
+        }
 
         public Color[] GetPixels() => (Color[])pixels.Clone();
 
         public Color GetPixel(int x, int y) => pixels[Math.Clamp(x, 0, width - 1) + Math.Clamp(y, 0, height - 1) * width];
 
+        /// <summary>RGB24 holds no alpha, so what is set or read into it is opaque.</summary>
         public void SetPixel(int x, int y, Color color)
         {
+            if (format == TextureFormat.RGB24) color.a = 1;
             if (x >= 0 && y >= 0 && x < width && y < height) pixels[x + y * width] = color;
         }
 

@@ -25,7 +25,9 @@ public class ServiceTests : SceneTest
     public void A_screenshot_copies_the_screen_and_the_logo_one_has_the_logo_scaled_to_the_screen_at_the_padding()
     {
         Load(1);
+        // Both shots are RGB24, so the camera's clear alpha reads as opaque.
         Color background = scene.camera.backgroundColor;
+        background.a = 1;
         scene.screenshot.TakeScreenshot();
         scene.screenshot.TakeScreenshotWithLogo();
         Engine.RunFrame();
@@ -56,7 +58,7 @@ public class ServiceTests : SceneTest
         canvas.SetActive(true);
         capture.TakeScreenshotWithLogo();
         Engine.RunFrame();
-        Same(new Color(0.5f, 0, 0, 0.75f), capture.ScreenshotWithLogoTexture.GetPixel(4, 5));
+        Same(new Color(0.5f, 0, 0, 1), capture.ScreenshotWithLogoTexture.GetPixel(4, 5));
         Same(Color.black, capture.ScreenshotWithLogoTexture.GetPixel(5, 5));
     }
 
