@@ -67,6 +67,11 @@ public class AIManager : MonoBehaviour
             nearestNinja = ninjas[0];
             nearestDistance = (locations[0].x - xlocation) * (locations[0].x - xlocation) + (locations[0].y - ylocation) * (locations[0].y - ylocation);
         }
+        // An inactive seed is kept only when no active ninja is found.
+        if (!nearestNinja.gameObject.activeSelf)
+        {
+            nearestDistance = float.MaxValue;
+        }
 
         for (int i = 1; i < ninjas.Count; i++)
         {

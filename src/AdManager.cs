@@ -117,6 +117,7 @@ public class AdManager : MonoBehaviour
         else
         {
             Destroy(gameObject);
+            return;
         }
 
         // AMRSDK initialize

@@ -159,6 +159,8 @@ public class Axe : MonoBehaviour
         rgbd.AddForce(throwDirection * 750);
         rgbd.angularVelocity = 750;
         thisCollider.enabled = true;
+        // A stopper left from an earlier throw would land this one early.
+        StopAllCoroutines();
         StartCoroutine(axeStopper());
     }
 

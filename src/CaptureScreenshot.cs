@@ -134,6 +134,9 @@ public class CaptureScreenshot : MonoBehaviour
         Texture2D result = new Texture2D(width, height, TextureFormat.ARGB32, true);
         result.Resize(width, height);
         result.ReadPixels(texR, 0, 0, true);
+        RenderTexture rtt = RenderTexture.active;
+        RenderTexture.active = null;
+        rtt.Release();
         return result;
     }
 

@@ -63,14 +63,17 @@ public class CrossPromotionHandler : MonoBehaviour
 
         headers["Content-Type"] = "application/json";
 
-        Application.RequestAdvertisingIdentifierAsync(HandleAdvertisingIdentifierCallback);
+        if (!Application.RequestAdvertisingIdentifierAsync(HandleAdvertisingIdentifierCallback))
+        {
+            advertisingId = string.Empty;
+        }
     }
 
     void HandleAdvertisingIdentifierCallback(string advertisingID, bool trackingEnabled, string errorMsg)
     {
-        if (advertisingId == null)
+        if (advertisingID == null)
         {
-            advertisingId = string.Empty;
+            advertisingID = string.Empty;
         }
 
         advertisingId = advertisingID;
@@ -153,6 +156,7 @@ public class CrossPromotionHandler : MonoBehaviour
                     }));
                 }
             }
+            www.Dispose();
         }
     }
 
@@ -231,6 +235,7 @@ public class CrossPromotionHandler : MonoBehaviour
         }
         else
         {
+            Destroy(texture);
             WWW www = new WWW(url);
             yield return www;
 
@@ -245,6 +250,7 @@ public class CrossPromotionHandler : MonoBehaviour
                 Debug.Log(www.error);
                 callback(null);
             }
+            www.Dispose();
         }
     }
 
@@ -279,6 +285,7 @@ public class CrossPromotionHandler : MonoBehaviour
             }
         }
 
+        www.Dispose();
         Application.OpenURL(url);
     }
 }

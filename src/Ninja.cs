@@ -46,6 +46,7 @@ public class Ninja : MonoBehaviour {
 	public float movementSpeed;
 	public float targetLevelProgress;
 	private float levelProgress;
+	private float levelProgressGoal;
 	public float dashCooldownTimer;
 	public float rageTimer;
 
@@ -631,6 +632,7 @@ public class Ninja : MonoBehaviour {
 		slotCount = 1;
 		level = 1;
 		levelProgress = 0;
+		levelProgressGoal = 0;
 
 		rageTimer = GameManager.Instance.initialRageCooldown;
 		targetLevelProgress = GameManager.Instance.levelTargetProgresses[0];
@@ -686,6 +688,8 @@ public class Ninja : MonoBehaviour {
 			tempAxe.transform.eulerAngles = oneAxedLineUpRotations[0];
 			tempAxe.transform.localPosition = oneAxedLineUp[0];
 
+			tempLineUpList.Clear();
+			tempLineupRotationList.Clear();
 			for(int a = 0; a < oneAxedLineUp.Count;a++){
 				tempLineUpList.Add(oneAxedLineUp[a]);
 				tempLineupRotationList.Add(oneAxedLineUpRotations[a]);
@@ -985,9 +989,13 @@ public class Ninja : MonoBehaviour {
 					fullYourAxeSlots();
 				}
 			}else{
-				// The player's progress is animated. Only a gain that crosses the target starts
-				// the level-up tween.
-				if(levelProgress + enemyLevel >= targetLevelProgress){
+				// The player's progress is animated towards levelProgressGoal. A gain that comes
+				// while a tween runs raises the goal, and that tween carries it on. Otherwise only
+				// a gain that crosses the target starts the level-up tween.
+				if(levelProgress < levelProgressGoal || levelProgressGoal >= targetLevelProgress){
+					levelProgressGoal += enemyLevel;
+				}else if(levelProgress + enemyLevel >= targetLevelProgress){
+					levelProgressGoal = levelProgress + enemyLevel;
 					playerLevelUp(levelProgress + enemyLevel);
 
 					if(!isFirstGain){ 
@@ -997,6 +1005,7 @@ public class Ninja : MonoBehaviour {
 					}
 
 				}else{
+					levelProgressGoal = levelProgress + enemyLevel;
 					StartCoroutine(playerLevelProgressTween(levelProgress + enemyLevel,false,0));
 				}
 			}
@@ -1158,14 +1167,18 @@ public class Ninja : MonoBehaviour {
 
 	private IEnumerator playerLevelProgressTween(float targetProgress,bool isLevelingUp,float extraProgress){
 		if(!isLevelingUp){
-			while(levelProgress < targetProgress){
+			while(levelProgress < levelProgressGoal){
 				levelProgress += Time.deltaTime * 2f;
 				yield return new WaitForSeconds(Time.deltaTime * 0.5f);
 				pController.levelProgressBar.fillAmount = levelProgress / targetLevelProgress;
 			}
+			// Gains that came during the tween may have crossed the target.
+			if(levelProgressGoal >= targetLevelProgress){
+				playerLevelUp(levelProgressGoal);
+			}
 		}else{
-			// Fills the bar to full, then resets and runs on with the leftover extraProgress at
-			// the new level.
+			// Fills the bar to full, then resets and runs on with the leftover at the new level,
+			// with any gain that came during the tween.
 			while(levelProgress < targetLevelProgress){
 				levelProgress += Time.deltaTime * 3.5f;
 				yield return new WaitForSeconds(Time.deltaTime * 0.5f);
@@ -1173,6 +1186,7 @@ public class Ninja : MonoBehaviour {
 			}
 			
 			levelProgress = 0;
+			levelProgressGoal -= targetLevelProgress;
 			level++;
 			
 			if(level < GameManager.Instance.maxLevel){
@@ -1181,13 +1195,13 @@ public class Ninja : MonoBehaviour {
 				// levelProgress was just set to 0, so this checks for a negative leftover. Both
 				// branches only differ in animation speed.
 				if(extraProgress < levelProgress){
-					while(levelProgress < extraProgress){
+					while(levelProgress < levelProgressGoal){
 						levelProgress += Time.deltaTime * 3f;
 						yield return new WaitForSeconds(Time.deltaTime * 0.5f);
 						pController.levelProgressBar.fillAmount = levelProgress / targetLevelProgress;
 					}
 				}else{
-					while(levelProgress < extraProgress){
+					while(levelProgress < levelProgressGoal){
 						levelProgress += Time.deltaTime * 5f;
 						yield return new WaitForSeconds(Time.deltaTime * 0.4f);
 						pController.levelProgressBar.fillAmount = levelProgress / targetLevelProgress;

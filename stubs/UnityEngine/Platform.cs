@@ -35,7 +35,8 @@ namespace UnityEngine
     {
         public delegate void AdvertisingIdentifierCallback(string advertisingId, bool trackingEnabled, string errorMsg);
 
-        private static readonly string advertisingId = Guid.NewGuid().ToString();
+        /// <summary>Set by the host, as the device would; null when it reports none.</summary>
+        public static string advertisingId { get; set; } = Guid.NewGuid().ToString();
 
         public static RuntimePlatform platform => RuntimePlatform.Android;
 

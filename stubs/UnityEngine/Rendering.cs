@@ -198,6 +198,11 @@ namespace UnityEngine
         public static RenderTexture active;
 
         public RenderTexture(int width, int height, int depth) => Allocate(width, height);
+
+        /// <summary>No GPU memory is held here, so there is nothing to free.</summary>
+        public void Release()
+        {
+        }
     }
 
     public static class Graphics

@@ -106,6 +106,10 @@ public class AITests : SceneTest
         Assert.Same(c.transform, scene.aiManager.requestClosestNinja(a.gameObject));
         c.gameObject.SetActive(false);
         Assert.Same(b.transform, scene.aiManager.requestClosestNinja(a.gameObject));
+        // The first listed ninja, inactive but nearest, is not the answer.
+        player.gameObject.SetActive(false);
+        scene.aiManager.locations[0] = new Vector3(1, 0);
+        Assert.Same(b.transform, scene.aiManager.requestClosestNinja(a.gameObject));
 
         Axe far = IdleAxe(9, 0), near = IdleAxe(0, -5);
         Assert.Same(near.transform, scene.aiManager.requestClosestAxe(a.gameObject));

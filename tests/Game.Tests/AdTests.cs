@@ -25,6 +25,8 @@ public class AdTests : SceneTest
     public void An_interstitial_is_loaded_shown_when_allowed_and_loaded_again_and_a_rewarded_video_pays_out()
     {
         Load(1);
+        // A second manager, as on a scene reload, leaves the ad events with the first.
+        UnityEngine.Object.Instantiate(ads.gameObject);
         int shown = 0;
         AdManager.InterstitialAdResultAction onShown = (placement, status) => shown++;
         AdManager.OnInterstitialAdResult += onShown;

@@ -134,7 +134,13 @@ public class NinjaTests : SceneTest
     public void The_players_level_up_shows_LEVEL_UP_and_a_slot_zooms_out_and_ends_at_MAX_LEVEL()
     {
         PlayerController pc = Play();
-        player.gainScore(3, false, true, false);
+        // A gain while the bar is still moving adds to where it is heading.
+        player.gainScore(1, false, false, false);
+        Engine.RunFrame();
+        player.gainScore(1, false, false, false);
+        Run(2);
+        Assert.Equal(2 / 3f, pc.levelProgressBar.fillAmount, 1);
+        player.gainScore(1, false, true, false);
         Engine.RunFrame();
         Assert.Equal("LEVEL UP", pc.infoText.text);
         Run(1);
@@ -145,6 +151,12 @@ public class NinjaTests : SceneTest
         Assert.Equal(2, player.ownedAxes.Count);
         Assert.Equal(12 * 1.055f, scene.camera.orthographicSize, 3);
         Assert.Equal(1.065f, player.transform.localScale.x, 3);
+        // A gain during the level-up tween counts at the new level, not against the old target.
+        player.gainScore(4, false, false, false);
+        Engine.RunFrame();
+        player.gainScore(4.5f, false, false, false);
+        Run(4);
+        Assert.Equal(3, player.level);
 
         player.level = game.maxLevel - 1;
         player.gainScore(10, false, false, false);

@@ -32,6 +32,7 @@ public abstract class SceneTest : IDisposable
         UnityEngine.Random.InitState(11);
         AMRSDK.NoFill = AMRSDK.SkipRewardedVideo = false;
         Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+        Application.advertisingId = Guid.NewGuid().ToString();
         Input.SetAxis("Horizontal", 0);
         Input.SetAxis("Vertical", 0);
         Environment.SetEnvironmentVariable("CROSS_PROMOTION_URL", server.Url);

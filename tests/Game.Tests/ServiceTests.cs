@@ -70,6 +70,11 @@ public class ServiceTests : SceneTest
         Assert.NotEqual(Application.bundleIdentifier, app.appBundleId);
         Assert.Equal(8, app.texture.width);
         Assert.True(CrossPromotionHandler.CrosspromoLoaded);
+
+        // A device that reports no advertising identifier still gets its app.
+        Engine.Teardown();
+        Application.advertisingId = null;
+        Assert.NotNull(Launch());
     }
 
     [Fact]
