@@ -161,7 +161,7 @@ public class GameManager : MonoBehaviour
         return colorList[colorId];
     }
 
-    public Color getSelectedNinjsaShadowColor(int colorId)
+    public Color getSelectedNinjaShadowColor(int colorId)
     {
         return ColorListShadow[colorId];
     }

@@ -229,7 +229,7 @@ public class Ninja : MonoBehaviour {
 				//renk kodlarini buna gore duzenliyorum.
 				if(PlayerPrefs.GetInt("EquippedSkinId",0) == 0){
 					ninjaColor = GameManager.Instance.getSelectedNinjaColor((PlayerPrefs.GetInt("PlayerColorId")));
-					ninjaShadowColor = GameManager.Instance.getSelectedNinjsaShadowColor((PlayerPrefs.GetInt("PlayerColorId")));
+					ninjaShadowColor = GameManager.Instance.getSelectedNinjaShadowColor((PlayerPrefs.GetInt("PlayerColorId")));
 					GameAnalytics.NewDesignEvent("GD_Player_ColorID",PlayerPrefs.GetInt("PlayerColorId"));
 
 					bodyAnimation.Skeleton.SetSkin("0");
