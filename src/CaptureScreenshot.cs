@@ -66,7 +66,7 @@ public class CaptureScreenshot : MonoBehaviour
             for (int y = 0; y < iconTexture.height; y++)
             {
                 // Set each pixel in the column
-                iconPixels[x][y] = pix[((int)(x)) + ((int)(y)) * iconTexture.width];
+                iconPixels[x][y] = pix[x + y * iconTexture.width];
             }
         }
     }
