@@ -86,8 +86,8 @@ public class Brain : MonoBehaviour
             // Builds a 0–360 heading counterclockwise from +x, then turns it half a circle.
             // Direction (0, -1): Angle is 90, cross.z is below 0 so it becomes 270, then 450 wraps
             // to 90.
-            cross = Vector3.Cross(new Vector2(1, 0), direction);
-            angle = Vector2.Angle(new Vector2(1, 0), direction);
+            cross = Vector3.Cross(right, direction);
+            angle = Vector2.Angle(right, direction);
             if (cross.z < 0)
                 angle = 360 - angle;
 
